@@ -1,0 +1,54 @@
+using System;
+using System.IO.IsolatedStorage;
+using System.Net;
+using System.Windows.Controls;
+using System.Windows;
+
+namespace ComicsReader.Types
+{
+    public class ContentDownloader
+    {
+        #region Events
+
+        private EventHandler stringDownloadCompleted;
+        private EventHandler streamDownloadCompleted;
+
+        public event EventHandler StringDownloadCompleted
+        {
+            add { stringDownloadCompleted += value; }
+            remove { stringDownloadCompleted -= value; }
+        }
+
+        public event EventHandler StreamDownloadCompleted
+        {
+            add { streamDownloadCompleted += value; }
+            remove { streamDownloadCompleted -= value; }
+        }
+
+        #endregion
+        //! Begins an asynchronous downloads string loading
+        /*!
+          \param url URL of the file being loaded
+        */
+        public void DownloadString(string url)
+        {
+            WebClient webClient = new WebClient();
+            webClient.DownloadStringCompleted += new DownloadStringCompletedEventHandler(webclient_DownloadStringCompleted);
+            webClient.DownloadStringAsync(new Uri(url));
+        }
+
+        //! Triggered when DownloadString is completed
+        /*!
+          \param sender sender object
+          \param e event argument
+        */
+        public virtual void webclient_DownloadStringCompleted(object sender, System.Net.DownloadStringCompletedEventArgs e)
+        {
+            if (e.Error != null)
+            { throw new Exception(); }
+
+            if (stringDownloadCompleted != null)
+            { stringDownloadCompleted(this, new StringDownloadedEventArgs(e.Result)); }
+        }   //! Closes webclient_DownloadStringCompleted
+    }   //! ContentDownloader
+}   //! ComicsReader.Types
