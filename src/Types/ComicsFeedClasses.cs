@@ -178,7 +178,7 @@ namespace ComicsReader.Types
                     {
                         if (storage.DirectoryExists(String.Format(@"{0}/{1}", comicTitle.Text, publishDate)))
                         {
-                            existingFolders.Remove(String.Format(@"{0}/{1}", comicTitle.Text, publishDate));
+                            existingFolders.Remove(publishDate);
                             //Directory already exists... just let it be
                         }
                         else
@@ -214,7 +214,12 @@ namespace ComicsReader.Types
                 {
                     foreach (var item in existingFolders)
                     {
-                        storage.DeleteDirectory(item);
+                        string folder = String.Format(@"{0}/{1}", comicTitle.Text, item);
+                        foreach (string file in storage.GetFileNames(folder + "/*"))
+                        {
+                            storage.DeleteFile(folder + "/" + file);
+                        }
+                        storage.DeleteDirectory(folder);
                     }
                 }
             }
@@ -389,7 +394,7 @@ namespace ComicsReader.Types
                         if (storage.DirectoryExists(String.Format(@"{0}/{1}", comicTitle.Text,publishDate)))
                         {
                             //Item Exists: Don't redownload.
-                            existingFolders.Remove(String.Format(@"{0}/{1}", comicTitle.Text, publishDate));
+                            existingFolders.Remove(publishDate);
                         }
                         else
                         {
@@ -425,7 +430,12 @@ namespace ComicsReader.Types
                 {
                     foreach (string item in existingFolders)
                     {
-                        storage.DeleteDirectory(item);
+                        string folder = String.Format(@"{0}/{1}", comicTitle.Text, item);
+                        foreach (string file in storage.GetFileNames(folder + "/*"))
+                        {
+                            storage.DeleteFile(folder + "/" + file);
+                        }
+                        storage.DeleteDirectory(folder);
                     }
                 }
             }

@@ -110,7 +110,7 @@ namespace ComicsReader.Types
                         {
                             if (userStoreForApplication.DirectoryExists(comicTitle.Text + "/" + publishDate))
                             {
-                                fileNames.Remove(comicTitle.Text + "/" + publishDate);
+                                fileNames.Remove(publishDate);
                             }
                             else
                             {
@@ -144,7 +144,14 @@ namespace ComicsReader.Types
                     }
 
                     using (IsolatedStorageFile userStoreForApplication = IsolatedStorageFile.GetUserStoreForApplication())
-                    { foreach (string filename in fileNames) { userStoreForApplication.DeleteDirectory(filename); } }
+                    {
+                        foreach (string filename in fileNames)
+                        {
+                            string folder = comicTitle.Text + "/" + filename;
+                            foreach (string file in userStoreForApplication.GetFileNames(folder + "/*")) { userStoreForApplication.DeleteFile(folder + "/" + file); }
+                            userStoreForApplication.DeleteDirectory(folder);
+                        }
+                    }
                 
             }
             catch (Exception) { }

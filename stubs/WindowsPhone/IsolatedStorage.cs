@@ -46,14 +46,30 @@ namespace System.IO.IsolatedStorage
 
         public string[] GetDirectoryNames(string searchPattern)
         {
+            return Names(searchPattern, Directory.GetDirectories);
+        }
+
+        public string[] GetFileNames(string searchPattern)
+        {
+            return Names(searchPattern, Directory.GetFiles);
+        }
+
+        // The names in the pattern's folder that fit it, in ordinal order.
+        private string[] Names(string searchPattern, Func<string, string, string[]> list)
+        {
             string pattern = FullPath(searchPattern);
             string dir = Path.GetDirectoryName(pattern);
             if (!Directory.Exists(dir))
             {
                 return new string[0];
             }
-            return Directory.GetDirectories(dir, Path.GetFileName(pattern))
+            return list(dir, Path.GetFileName(pattern))
                 .Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal).ToArray();
+        }
+
+        public void DeleteFile(string file)
+        {
+            File.Delete(FullPath(file));
         }
 
         public IsolatedStorageFileStream OpenFile(string path, FileMode mode)

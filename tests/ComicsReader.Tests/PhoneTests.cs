@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using ComicsReader.Types;
 using PhoneHost;
 using Xunit;
@@ -206,6 +207,32 @@ namespace ComicsReader.Tests
                 Assert.False(Directory.Exists(Path.Combine(Environment.GetEnvironmentVariable("PHONE_STORE"), "xkcd")));
                 Assert.Contains("(Spinner)", screen);
                 Assert.Null(phone.Ended);
+            }
+        }
+
+        [Fact]
+        public void SyncAgainRemovesTheFoldersOfStripsThatLeftTheFeed()
+        {
+            using (Phone phone = Start())
+            {
+                WaitForStrips(phone, 3, 4, 3);
+                string feed = Path.Combine(Sites, "xkcd.com", "rss.xml");
+                XElement rss = XElement.Load(feed);
+                XElement dropped = rss.Descendants("item").Single(item => (string)item.Element("title") == "Recursive Lunch");
+                XElement added = new XElement(dropped);
+                added.Element("pubDate").Value = "Sat, 12 Dec 2026 05:00:00 -0000";
+                dropped.Remove();
+                rss.Element("channel").Element("item").AddBeforeSelf(added);
+                rss.Save(feed);
+
+                phone.Command("tap btnComicXkcd");
+                phone.Command("back");
+                string xkcd = Path.Combine(Environment.GetEnvironmentVariable("PHONE_STORE"), "xkcd");
+                WaitFor(() => Stored("xkcd").Select(Path.GetFileName).Contains("Sat_ 12 Dec 2026 05_00_00 _0000"));
+                phone.Show();
+
+                Assert.Equal(new[] { "Fri_ 04 Dec 2026 05_00_00 _0000", "Fri_ 11 Dec 2026 05_00_00 _0000", "Mon_ 07 Dec 2026 05_00_00 _0000", "Sat_ 12 Dec 2026 05_00_00 _0000" },
+                    Directory.GetDirectories(xkcd).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal));
             }
         }
     }
