@@ -50,5 +50,30 @@ namespace ComicsReader.Types
             if (stringDownloadCompleted != null)
             { stringDownloadCompleted(this, new StringDownloadedEventArgs(e.Result)); }
         }   //! Closes webclient_DownloadStringCompleted
+
+        //! Begins an asynchronous download of a stream
+        /*!
+          \param url URL of the file being loaded
+        */
+        public void DownloadStream(string url)
+        {
+            WebClient webClient = new WebClient();
+            webClient.OpenReadCompleted += new OpenReadCompletedEventHandler(webclient_OpenReadCompleted);
+            webClient.OpenReadAsync(new Uri(url));
+        }
+
+        //! Triggered when DownloadStream is completed
+        /*!
+          \param sender sender object
+          \param e event argument
+        */
+        public virtual void webclient_OpenReadCompleted(object sender, System.Net.OpenReadCompletedEventArgs e)
+        {
+            if (e.Error != null)
+            { throw new Exception(); }
+
+            if (streamDownloadCompleted != null)
+            { streamDownloadCompleted(this, new StreamDownloadedEventArgs(e.Result)); }
+        }   //! Closes webclient_OpenReadCompleted
     }   //! ContentDownloader
 }   //! ComicsReader.Types
