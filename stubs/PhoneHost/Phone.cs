@@ -1,6 +1,7 @@
 // Stand-in for the phone itself: starts the app from its manifest on the UI thread, taps, goes back
 // and draws the screen as text.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -136,7 +137,7 @@ namespace PhoneHost
             return Ended;
         }
 
-        private static System.Collections.Generic.IEnumerable<FrameworkElement> Tree(FrameworkElement element)
+        private static IEnumerable<FrameworkElement> Tree(FrameworkElement element)
         {
             return new[] { element }.Concat(element.VisualChildren().SelectMany(Tree));
         }
