@@ -55,6 +55,12 @@ namespace PhoneHost
             }
         }
 
+        // Whether an exception on the UI thread ended the app.
+        internal bool Failed
+        {
+            get { return dispatcher.Ended.Task.IsCompleted && dispatcher.Ended.Task.Result != null; }
+        }
+
         // Runs one command (tap NAME, back, show) and returns the screen after it.
         public string Command(string line)
         {

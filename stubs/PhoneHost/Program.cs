@@ -21,7 +21,7 @@ namespace PhoneHost
                 {
                     Console.WriteLine(phone.Command(line));
                 }
-                return phone.Ended == null || phone.Ended == "The app has closed." ? 0 : 1;
+                return phone.Failed ? 1 : 0;
             }
         }
     }
