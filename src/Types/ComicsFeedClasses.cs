@@ -235,7 +235,15 @@ namespace ComicsReader.Types
         {
             RequestState state = (RequestState)result.AsyncState;
             HttpWebRequest request = state.request;
-            state.response = (HttpWebResponse)request.EndGetResponse(result);
+            try
+            {
+                state.response = (HttpWebResponse)request.EndGetResponse(result);
+            }
+            catch (WebException)
+            {
+                //The image could not be downloaded; the strip is fetched again at the next sync.
+                return;
+            }
             Stream imageStream = state.response.GetResponseStream();
 
             byte[] ndata = new byte[imageStream.Length];
@@ -270,6 +278,7 @@ namespace ComicsReader.Types
                     string modifiedHtml = ModifyHtml(state.htmlContent, state.title);
                     htmlWrite.Write(modifiedHtml);
                 }
+                state.response.Close();
                 
                 if (ArticlesUpdated != null)
                 {
@@ -451,7 +460,15 @@ namespace ComicsReader.Types
         {
             RequestState state = (RequestState)result.AsyncState;
             HttpWebRequest request = state.request;
-            state.response = (HttpWebResponse)request.EndGetResponse(result);
+            try
+            {
+                state.response = (HttpWebResponse)request.EndGetResponse(result);
+            }
+            catch (WebException)
+            {
+                //The image could not be downloaded; the strip is fetched again at the next sync.
+                return;
+            }
             Stream imageStream = state.response.GetResponseStream();
 
             byte[] ndata = new byte[imageStream.Length];
@@ -486,6 +503,7 @@ namespace ComicsReader.Types
                     string modifiedHtml = ModifyHtml(state.htmlContent, state.title);
                     htmlWrite.Write(modifiedHtml);
                 }
+                state.response.Close();
 
                 if (ArticlesUpdated != null)
                 {

@@ -163,7 +163,8 @@ namespace ComicsReader.Types
             RequestState reqState = (RequestState)result.AsyncState;
             HttpWebRequest request = reqState.request;
             // End the Asynchronous response.
-            reqState.response = (HttpWebResponse)request.EndGetResponse(result);
+            try { reqState.response = (HttpWebResponse)request.EndGetResponse(result); }
+            catch (WebException) { return; }   // the image could not be downloaded; the strip is fetched again at the next sync
             // Start reading data from the response stream.
             Stream imageStream = reqState.response.GetResponseStream();
             byte[] ndata = new byte[imageStream.Length];
@@ -198,6 +199,7 @@ namespace ComicsReader.Types
                                                         }
                                                     }
                                                 }
+                                                reqState.response.Close();
 
                                                 if (ArticlesUpdated != null)
                                                 {
