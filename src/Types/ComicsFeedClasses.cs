@@ -18,6 +18,7 @@ namespace ComicsReader.Types
         {
             get { return downloadedContent; }
         }
+        public Exception Error { get; set; }
         
         public StringDownloadedEventArgs(string content)
         {
@@ -32,6 +33,7 @@ namespace ComicsReader.Types
         {
             get { return downloadedStream; }
         }
+        public Exception Error { get; set; }
 
         public StreamDownloadedEventArgs(Stream stream)
         {

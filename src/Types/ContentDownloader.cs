@@ -44,11 +44,8 @@ namespace ComicsReader.Types
         */
         public virtual void webclient_DownloadStringCompleted(object sender, System.Net.DownloadStringCompletedEventArgs e)
         {
-            if (e.Error != null)
-            { throw new Exception(); }
-
             if (stringDownloadCompleted != null)
-            { stringDownloadCompleted(this, new StringDownloadedEventArgs(e.Result)); }
+            { stringDownloadCompleted(this, e.Error != null ? new StringDownloadedEventArgs(null) { Error = e.Error } : new StringDownloadedEventArgs(e.Result)); }
         }   //! Closes webclient_DownloadStringCompleted
 
         //! Begins an asynchronous download of a stream
@@ -69,11 +66,8 @@ namespace ComicsReader.Types
         */
         public virtual void webclient_OpenReadCompleted(object sender, System.Net.OpenReadCompletedEventArgs e)
         {
-            if (e.Error != null)
-            { throw new Exception(); }
-
             if (streamDownloadCompleted != null)
-            { streamDownloadCompleted(this, new StreamDownloadedEventArgs(e.Result)); }
+            { streamDownloadCompleted(this, e.Error != null ? new StreamDownloadedEventArgs(null) { Error = e.Error } : new StreamDownloadedEventArgs(e.Result)); }
         }   //! Closes webclient_OpenReadCompleted
     }   //! ContentDownloader
 }   //! ComicsReader.Types

@@ -32,6 +32,26 @@ namespace ComicsReader.Tests
         }
 
         [Fact]
+        public void ContentDownloaderHandsOnTheErrorOfADownloadThatFails()
+        {
+            PhoneTests.Fresh();
+            ContentDownloader downloader = new ContentDownloader();
+            TaskCompletionSource<StringDownloadedEventArgs> text = new TaskCompletionSource<StringDownloadedEventArgs>();
+            TaskCompletionSource<StreamDownloadedEventArgs> bytes = new TaskCompletionSource<StreamDownloadedEventArgs>();
+            downloader.StringDownloadCompleted += (sender, e) => text.SetResult((StringDownloadedEventArgs)e);
+            downloader.StreamDownloadCompleted += (sender, e) => bytes.SetResult((StreamDownloadedEventArgs)e);
+
+            downloader.DownloadString("http://xkcd.com/none.xml");
+            downloader.DownloadStream("http://imgs.xkcd.com/comics/none.png");
+
+            Assert.True(Task.WaitAll(new Task[] { text.Task, bytes.Task }, 20000));
+            Assert.Contains("404", text.Task.Result.Error.Message);
+            Assert.Null(text.Task.Result.DownloadedContent);
+            Assert.Contains("404", bytes.Task.Result.Error.Message);
+            Assert.Null(bytes.Task.Result.DownloadedStream);
+        }
+
+        [Fact]
         public void GetAllDirectoriesListsEveryFolderUnderThePatternWithItsPath()
         {
             PhoneTests.Fresh();
