@@ -56,6 +56,7 @@ namespace ComicsReader
                 webBrowser1.Visibility = Visibility.Collapsed;
                 
                 //Wait for Article Lists to be updated
+                currentFeed.ArticlesUpdated -= DownloadCompleted;
                 currentFeed.ArticlesUpdated += new EventHandler(DownloadCompleted);
 
                 //To avoid Index out of bounds exception
