@@ -224,11 +224,16 @@ namespace ComicsReader.Tests
                 dropped.Remove();
                 rss.Element("channel").Element("item").AddBeforeSelf(added);
                 rss.Save(feed);
+                string phdFeed = Path.Combine(Sites, "www.phdcomics.com", "gradfeed.php");
+                XElement phd = XElement.Load(phdFeed);
+                phd.Descendants("item").Single(item => ((string)item.Element("title")).Contains("Data Backup")).Remove();
+                phd.Save(phdFeed);
 
                 phone.Command("tap btnComicXkcd");
                 phone.Command("back");
                 string xkcd = Path.Combine(Environment.GetEnvironmentVariable("PHONE_STORE"), "xkcd");
-                WaitFor(() => Stored("xkcd").Select(Path.GetFileName).Contains("Sat_ 12 Dec 2026 05_00_00 _0000"));
+                WaitFor(() => Stored("xkcd").Select(Path.GetFileName).Contains("Sat_ 12 Dec 2026 05_00_00 _0000")
+                    && Stored("phdcomics").Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal).SequenceEqual(new[] { "12_04_2026", "12_09_2026" }));
                 phone.Show();
 
                 Assert.Equal(new[] { "Fri_ 04 Dec 2026 05_00_00 _0000", "Fri_ 11 Dec 2026 05_00_00 _0000", "Mon_ 07 Dec 2026 05_00_00 _0000", "Sat_ 12 Dec 2026 05_00_00 _0000" },
