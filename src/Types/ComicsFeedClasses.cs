@@ -248,9 +248,9 @@ namespace ComicsReader.Types
             }
             Stream imageStream = state.response.GetResponseStream();
 
-            byte[] ndata = new byte[imageStream.Length];
-            imageStream.Read(ndata, 0, (int)(imageStream.Length));
-            MemoryStream nstr = new MemoryStream(ndata);
+            byte[] imageData = new byte[imageStream.Length];
+            imageStream.Read(imageData, 0, (int)(imageStream.Length));
+            MemoryStream nstr = new MemoryStream(imageData);
 
             comicTitle.Dispatcher.BeginInvoke(() =>
             {
@@ -275,7 +275,7 @@ namespace ComicsReader.Types
                 using (StreamWriter write = new StreamWriter(fileStream))
                 using (StreamWriter htmlWrite = new StreamWriter(htmlStream))
                 {
-                    write.BaseStream.Write(ndata, 0, (int)imageStream.Length);
+                    write.BaseStream.Write(imageData, 0, (int)imageStream.Length);
                     
                     string modifiedHtml = ModifyHtml(state.htmlContent, state.title);
                     htmlWrite.Write(modifiedHtml);
@@ -473,9 +473,9 @@ namespace ComicsReader.Types
             }
             Stream imageStream = state.response.GetResponseStream();
 
-            byte[] ndata = new byte[imageStream.Length];
-            imageStream.Read(ndata, 0, (int)(imageStream.Length));
-            MemoryStream nstr = new MemoryStream(ndata);
+            byte[] imageData = new byte[imageStream.Length];
+            imageStream.Read(imageData, 0, (int)(imageStream.Length));
+            MemoryStream nstr = new MemoryStream(imageData);
 
             comicTitle.Dispatcher.BeginInvoke(() =>
             {
@@ -500,7 +500,7 @@ namespace ComicsReader.Types
                 using (StreamWriter write = new StreamWriter(fileStream))
                 using (StreamWriter htmlWrite = new StreamWriter(htmlStream))
                 {
-                    write.BaseStream.Write(ndata, 0, (int)imageStream.Length);
+                    write.BaseStream.Write(imageData, 0, (int)imageStream.Length);
 
                     string modifiedHtml = ModifyHtml(state.htmlContent, state.title);
                     htmlWrite.Write(modifiedHtml);

@@ -27,24 +27,24 @@ namespace ComicsReader.Types
                 if (!userStoreForApplication.DirectoryExists(comicTitle.Text))
                 { return null; }
 
-                List<string> list = userStoreForApplication.GetDirectoryNames(comicTitle.Text + "\\*").ToList<string>();
-                if (list.Count <= counter)
+                List<string> directoryList = userStoreForApplication.GetDirectoryNames(comicTitle.Text + "\\*").ToList<string>();
+                if (directoryList.Count <= counter)
                 { return null; }
 
                 ComicArticle article = new ComicArticle();
-                string str = System.IO.Path.Combine(comicTitle.Text, list[counter]);
-                using (IsolatedStorageFileStream str2 = userStoreForApplication.OpenFile(string.Format("{0}\\content.html", str), FileMode.Open))
+                string folderName = System.IO.Path.Combine(comicTitle.Text, directoryList[counter]);
+                using (IsolatedStorageFileStream fileStream = userStoreForApplication.OpenFile(string.Format("{0}\\content.html", folderName), FileMode.Open))
                 {
-                    using (TextReader reader = new StreamReader(str2))
+                    using (TextReader reader = new StreamReader(fileStream))
                     {
-                        string str3 = reader.ReadToEnd();
-                        article.html = str3;
-                        article.htmlFilePath = str;
+                        string html = reader.ReadToEnd();
+                        article.html = html;
+                        article.htmlFilePath = folderName;
                         article.description = string.Empty;
-                        int startIndex = str3.IndexOf("<title>") + "<title>".Length;
-                        int index = str3.IndexOf("</title>", startIndex);
-                        article.title = System.Net.HttpUtility.HtmlDecode(str3.Substring(startIndex, index - startIndex));
-                        article.publishDate = list[counter];
+                        int startIndex = html.IndexOf("<title>") + "<title>".Length;
+                        int endIndex = html.IndexOf("</title>", startIndex);
+                        article.title = System.Net.HttpUtility.HtmlDecode(html.Substring(startIndex, endIndex - startIndex));
+                        article.publishDate = directoryList[counter];
                     }
                 }
                 return article;
@@ -53,8 +53,8 @@ namespace ComicsReader.Types
 
         public override string ModifyHtml(string html, string title)
         {
-            string str = html.Substring(0, html.IndexOf("</img>") - 1);
-            html = string.Format("<html><title>{0}</title><body BGCOLOR=\"black\">{1}width={2} height={3} /></body></html>", new object[] { System.Net.HttpUtility.HtmlEncode(title), str, 1000, 700 });
+            string image = html.Substring(0, html.IndexOf("</img>") - 1);
+            html = string.Format("<html><title>{0}</title><body BGCOLOR=\"black\">{1}width={2} height={3} /></body></html>", new object[] { System.Net.HttpUtility.HtmlEncode(title), image, 1000, 700 });
             return html;
         }
 
@@ -102,8 +102,8 @@ namespace ComicsReader.Types
                         string publishDate = date.Date.ToShortDateString().Replace("/", "_");
 
                         string itemTitle = itemTitles.ElementAt<XElement>(count).Value;
-                        int startTitle = itemTitle.IndexOf('\'') + 1; int lastTiTle = itemTitle.LastIndexOf('\'');
-                        itemTitle = itemTitle.Substring(startTitle, lastTiTle - startTitle);
+                        int startTitle = itemTitle.IndexOf('\'') + 1; int lastTitle = itemTitle.LastIndexOf('\'');
+                        itemTitle = itemTitle.Substring(startTitle, lastTitle - startTitle);
 
                         //find out if the comic volume exists
                         using (IsolatedStorageFile userStoreForApplication = IsolatedStorageFile.GetUserStoreForApplication())
@@ -126,18 +126,18 @@ namespace ComicsReader.Types
                                 imgSource = imgSource.Substring(0, imgSource.IndexOf("\""));
 
                                 //this code is used to download the image
-                                System.Net.HttpWebRequest reqFP = (HttpWebRequest)HttpWebRequest.Create(new Uri(imgSource));
-                                reqFP.AllowReadStreamBuffering = true;
+                                System.Net.HttpWebRequest imageRequest = (HttpWebRequest)HttpWebRequest.Create(new Uri(imgSource));
+                                imageRequest.AllowReadStreamBuffering = true;
 
                                 RequestState reqState = new RequestState();
-                                reqState.request = reqFP;
+                                reqState.request = imageRequest;
                                 reqState.fileName = imgSource.Substring(imgSource.LastIndexOf('/')+1);
                                 reqState.htmlContent = itemDescription;
                                 reqState.url = imgSource;
                                 reqState.title = itemTitle;
                                 reqState.htmlContent = reqState.htmlContent.Replace(reqState.url, reqState.fileName);
                                 reqState.publishDate = publishDate;
-                                reqFP.BeginGetResponse(new AsyncCallback(OnImageDownloadCompleted), reqState);
+                                imageRequest.BeginGetResponse(new AsyncCallback(OnImageDownloadCompleted), reqState);
                             }
                         }
                         count++;
@@ -167,9 +167,9 @@ namespace ComicsReader.Types
             catch (WebException) { return; }   // the image could not be downloaded; the strip is fetched again at the next sync
             // Start reading data from the response stream.
             Stream imageStream = reqState.response.GetResponseStream();
-            byte[] ndata = new byte[imageStream.Length];
-            imageStream.Read(ndata, 0, (int)imageStream.Length);
-            MemoryStream memStream = new MemoryStream(ndata);
+            byte[] imageData = new byte[imageStream.Length];
+            imageStream.Read(imageData, 0, (int)imageStream.Length);
+            MemoryStream memStream = new MemoryStream(imageData);
 
             this.comicTitle.Dispatcher.BeginInvoke(delegate()
                                             {               
@@ -186,14 +186,14 @@ namespace ComicsReader.Types
                                                 {
                                                     using (IsolatedStorageFileStream userFileStream = userStoreForApplication.OpenFile(comicTitle.Text + "/" + reqState.publishDate + "/" + reqState.fileName, FileMode.Create))
                                                     {
-                                                        using (IsolatedStorageFileStream userFileStream1 = userStoreForApplication.OpenFile(comicTitle.Text + "/" + reqState.publishDate + @"/content.html", FileMode.Create))
+                                                        using (IsolatedStorageFileStream htmlFileStream = userStoreForApplication.OpenFile(comicTitle.Text + "/" + reqState.publishDate + @"/content.html", FileMode.Create))
                                                         {
                                                             using (System.IO.StreamWriter userFileWriter = new System.IO.StreamWriter(userFileStream))
-                                                            using (System.IO.StreamWriter userFileWriter1 = new System.IO.StreamWriter(userFileStream1))
+                                                            using (System.IO.StreamWriter htmlFileWriter = new System.IO.StreamWriter(htmlFileStream))
                                                             {
-                                                                userFileWriter.BaseStream.Write(ndata, 0, (int)imageStream.Length);
+                                                                userFileWriter.BaseStream.Write(imageData, 0, (int)imageStream.Length);
                                                                 string modifiedHtml = ModifyHtml(reqState.htmlContent, reqState.title);
-                                                                userFileWriter1.Write(modifiedHtml);
+                                                                htmlFileWriter.Write(modifiedHtml);
 
                                                             }
                                                         }
