@@ -171,7 +171,7 @@ namespace ComicsReader.Types
 
                     XElement date = publishDates.ElementAt(counter);
                     
-                    string publishDate = ((Object)date.Value).ToString();
+                    string publishDate = date.Value;
                     publishDate = publishDate.Replace(':','_');
                     publishDate = publishDate.Replace(',','_');
                     publishDate = publishDate.Replace('-','_');
@@ -185,7 +185,7 @@ namespace ComicsReader.Types
                         }
                         else
                         {
-                            String itemHtmlDecoded = HttpUtility.HtmlDecode(((Object)item.Value).ToString());
+                            String itemHtmlDecoded = HttpUtility.HtmlDecode(item.Value);
                             string url = itemHtmlDecoded.Substring(itemHtmlDecoded.IndexOf("img src=\"") + "img src=\"".Length);
                             url = url.Substring(0, url.IndexOf("\""));
 
@@ -250,7 +250,6 @@ namespace ComicsReader.Types
 
             byte[] imageData = new byte[imageStream.Length];
             imageStream.Read(imageData, 0, (int)(imageStream.Length));
-            MemoryStream nstr = new MemoryStream(imageData);
 
             comicTitle.Dispatcher.BeginInvoke(() =>
             {
@@ -392,13 +391,13 @@ namespace ComicsReader.Types
 
                     XElement date = publishDates.ElementAt(counter);
                     
-                    string publishDate = ((Object)date.Value).ToString();
+                    string publishDate = date.Value;
                     publishDate = publishDate.Replace(':','_');
                     publishDate = publishDate.Replace(',','_');
                     publishDate = publishDate.Replace('-','_');
 
                     XElement title = titles.ElementAt(counter);
-                    string titleValue = ((Object)title.Value).ToString();
+                    string titleValue = title.Value;
 
                     using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication())
                     {
@@ -409,7 +408,7 @@ namespace ComicsReader.Types
                         }
                         else
                         {
-                            String itemHtmlDecoded = HttpUtility.HtmlDecode(((Object)item).ToString());
+                            String itemHtmlDecoded = HttpUtility.HtmlDecode(item.ToString());
                             string url = itemHtmlDecoded.Substring(itemHtmlDecoded.IndexOf("img src=\"") + "img src=\"".Length);
                             url = url.Substring(0, url.IndexOf("\""));
 
@@ -475,7 +474,6 @@ namespace ComicsReader.Types
 
             byte[] imageData = new byte[imageStream.Length];
             imageStream.Read(imageData, 0, (int)(imageStream.Length));
-            MemoryStream nstr = new MemoryStream(imageData);
 
             comicTitle.Dispatcher.BeginInvoke(() =>
             {

@@ -27,7 +27,7 @@ namespace ComicsReader.Types
                 if (!userStoreForApplication.DirectoryExists(comicTitle.Text))
                 { return null; }
 
-                List<string> directoryList = userStoreForApplication.GetDirectoryNames(comicTitle.Text + "\\*").ToList<string>();
+                List<string> directoryList = userStoreForApplication.GetDirectoryNames(comicTitle.Text + "\\*").ToList();
                 if (directoryList.Count <= counter)
                 { return null; }
 
@@ -54,7 +54,7 @@ namespace ComicsReader.Types
         public override string ModifyHtml(string html, string title)
         {
             string image = html.Substring(0, html.IndexOf("</img>") - 1);
-            html = string.Format("<html><title>{0}</title><body BGCOLOR=\"black\">{1}width={2} height={3} /></body></html>", new object[] { System.Net.HttpUtility.HtmlEncode(title), image, 1000, 700 });
+            html = string.Format("<html><title>{0}</title><body BGCOLOR=\"black\">{1}width={2} height={3} /></body></html>", System.Net.HttpUtility.HtmlEncode(title), image, 1000, 700);
             return html;
         }
 
@@ -72,7 +72,7 @@ namespace ComicsReader.Types
 
                 List<string> fileNames = new List<string>();
                 using (IsolatedStorageFile userStoreForApplication = IsolatedStorageFile.GetUserStoreForApplication())
-                { if (userStoreForApplication.DirectoryExists(comicTitle.Text)) { fileNames = userStoreForApplication.GetDirectoryNames(comicTitle.Text + @"\*").ToList<string>(); } }
+                { if (userStoreForApplication.DirectoryExists(comicTitle.Text)) { fileNames = userStoreForApplication.GetDirectoryNames(comicTitle.Text + @"\*").ToList(); } }
               
                     //<Summary>
                     //Synchronize the RSS with the local file storage                
@@ -97,11 +97,11 @@ namespace ComicsReader.Types
                     {
                         if (count == limitOfArticles) { break; }
 
-                        string itemPubDateString = itemPublishDates.ElementAt<XElement>(count).Value;
+                        string itemPubDateString = itemPublishDates.ElementAt(count).Value;
                         DateTime date = DateTime.Parse(itemPubDateString);
                         string publishDate = date.Date.ToShortDateString().Replace("/", "_");
 
-                        string itemTitle = itemTitles.ElementAt<XElement>(count).Value;
+                        string itemTitle = itemTitles.ElementAt(count).Value;
                         int startTitle = itemTitle.IndexOf('\'') + 1; int lastTitle = itemTitle.LastIndexOf('\'');
                         itemTitle = itemTitle.Substring(startTitle, lastTitle - startTitle);
 
@@ -169,7 +169,6 @@ namespace ComicsReader.Types
             Stream imageStream = reqState.response.GetResponseStream();
             byte[] imageData = new byte[imageStream.Length];
             imageStream.Read(imageData, 0, (int)imageStream.Length);
-            MemoryStream memStream = new MemoryStream(imageData);
 
             this.comicTitle.Dispatcher.BeginInvoke(delegate()
                                             {               
